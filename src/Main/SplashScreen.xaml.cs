@@ -1,0 +1,61 @@
+namespace SetupLanbero.Main
+{
+    using System.Windows;
+    using Microsoft.Win32;
+    using ViewModels.Main;
+
+    /// <summary>
+    /// Splash screen when application is loading.
+    /// </summary>
+    public partial class SplashScreen : Window
+    {
+        private ContrastThemeProvider _contrastThemeProvider;
+        /// <summary>
+        /// The style dictionary is added first, so it sits at index 0, which OnContrastModeChanged
+        /// replaces. Adding a dictionary before it would swap the wrong one.
+        /// </summary>
+        private const int BRUSH_DICTIONARY_INDEX = 0;
+
+        /// <summary>
+        /// Splash screen constructor
+        /// </summary>
+        public SplashScreen()
+        {
+            _contrastThemeProvider = new ContrastThemeProvider();
+            InitializeComponent();
+            SetDictionaries();
+            ShowSplash();
+
+            // Subscribe to the UserPreferenceChanged event
+            SystemEvents.UserPreferenceChanged += OnContrastModeChanged;
+        }
+
+        private void OnContrastModeChanged(object sender, UserPreferenceChangedEventArgs e)
+        {
+            // Only accessibility changes reload the style dictionary. The colors dictionary at
+            // index 1 is left as loaded.
+            if (e.Category == UserPreferenceCategory.Accessibility)
+            {
+                Resources.MergedDictionaries[BRUSH_DICTIONARY_INDEX] = _contrastThemeProvider.StyleDictionary;
+            }
+        }
+
+        private void SetDictionaries()
+        {
+            Resources.MergedDictionaries.Add(_contrastThemeProvider.StyleDictionary);
+            Resources.MergedDictionaries.Add(_contrastThemeProvider.ColorsDictionary);
+        }
+
+        /// <summary>
+        /// Splashscreen closed event
+        /// </summary>
+        private object Closed_Splash(object splashObj)
+        {
+            var obj = (SplashScreen)splashObj;
+            this.Close();
+            SystemEvents.UserPreferenceChanged -= OnContrastModeChanged;
+            return null;
+        }
+
+    }
+}
