@@ -1,14 +1,13 @@
-using Core;
-using Core.Config;
-using Core.Config.SetupConfiguration;
-using Core.Hardware;
-using Interfaces;
-using Interfaces.Core;
-using Interfaces.Core.Hardware;
-using Interfaces.Core.Inf;
-using Interfaces.Core.Platform;
-using Interfaces.Core.SystemApi;
-using Interfaces.SetupProcedures;
+using SetupCore;
+using SetupCore.Interfaces;
+using SetupCore.Interfaces.Extensions;
+using SetupCore.Interfaces.Hardware;
+using SetupCore.Interfaces.Logging;
+using SetupCore.Interfaces.Platform;
+using SetupCore.Interfaces.SystemApi;
+using SetupLanbero.Interfaces;
+using SetupLanbero.Interfaces.Repositories;
+using SetupLanbero.Interfaces.SetupProcedures;
 using Microsoft.Win32;
 using SetupLanbero.DependencyInjection;
 using SetupLanbero.Main;
@@ -18,7 +17,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
-using Interfaces.Core.Driver;
 
 namespace SetupLanbero
 {
@@ -37,7 +35,7 @@ namespace SetupLanbero
 		#endregion
 
 		#region Properties
-		private Interfaces.Logging.ILogger _logger { get; set; }
+		private ILogger _logger { get; set; }
 		private IFileSystem _fileSystem { get; set; }
 		/// <summary>
 		/// Starts as a failure so that any exit path that never sets a code reports
@@ -48,7 +46,7 @@ namespace SetupLanbero
 		#endregion
 
 		#region Constructors
-		public App(Interfaces.Logging.ILogger logger, IFileSystem filesystem, Config config, ContrastThemeProvider contrastThemeProvider)
+		public App(ILogger logger, IFileSystem filesystem, Config config, ContrastThemeProvider contrastThemeProvider)
 		{
 			this._logger = logger;
 			this._config = config;

@@ -1,32 +1,18 @@
 using System.IO;
 using System.Windows;
-using Interfaces.Properties;
-using Interfaces.Utils;
 using Localization.Languages;
-using SetupCore.Executor;
 using SetupCore.Interfaces;
-using SetupCore.Interfaces.Commands;
-using SetupCore.Interfaces.Context;
 using SetupCore.Interfaces.Extensions;
 using SetupCore.Interfaces.Logging;
-using SetupCore.Interfaces.ObjectModel;
 using SetupCore.Interfaces.SystemApi;
-using SetupCore.Logic;
-using SetupCore.ObjectModel;
-using SetupCore.Resources;
-using SetupCore.Steps;
 using SetupCore.SystemApi;
-using SetupLanbero.Main;
+using SetupLanbero.Interfaces;
 using SetupLanbero.Tools;
 using SetupLanbero.Tools.Formatters;
 using SetupLanbero.Tools.Logging;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ViewModels;
-using ViewModels.Extensions;
-using ViewModels.ViewModels;
-using ViewModels.ViewModels.Steps;
 
 namespace SetupLanbero
 {

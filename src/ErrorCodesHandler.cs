@@ -2,12 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using Core;
-using Interfaces;
-using Interfaces.Core;
-using Interfaces.SetupProcedures;
+using SetupCore;
+using SetupCore.Interfaces;
+using SetupCore.Interfaces.Extensions;
+using SetupCore.Resources;
+using SetupLanbero.Interfaces;
 using Localization.Languages;
-using SetupLanbero.Tools;
 using SetupLanbero.Utils;
 
 namespace SetupLanbero

@@ -3,8 +3,8 @@ namespace SetupLanbero.DependencyInjection
 	using System;
 	using System.Runtime.Serialization;
 
-	using Core;
-	using Interfaces.Core;
+	using SetupCore;
+	using SetupCore.Interfaces;
 
 	/// <summary>
 	/// Exception for failures while building setup dependencies; it carries an internal error code

@@ -34,34 +34,6 @@ namespace SetupLanbero.DependencyInjection
 	using Core.Platform;
 	using Core.SystemApi;
 
-	public interface ISetupDependeciesRepository : IDisposable
-	{
-		ILogger Logger { get; }
-		IEmbeddedResourceExtractor EmbeddedResourceExtractor { get; }
-
-		IDriverInstaller DriverInstaller { get; }
-		IHardwareChecker HardwareChecker { get; }
-		IDriverInjector DriverInjector { get; }
-
-		IInfRepository InfRepository { get; }
-		IDriverRepository DriverRepository { get; }
-		IInfChecker InfChecker { get; }
-
-		ILicenseLoader LicenseLoader { get; }
-		IGlobalAtomApi GlobalAtomApi { get; }
-
-		ISetupModel SetupModel { get; }
-		IFactory<ISetupProcedure, ISetupConfig> SetupProceduresRepository { get; }
-		ISystemRestartApi SystemRestartApi { get; }
-		IRebootPendingApi RebootPendingApi { get; }
-		IMainViewModel MainViewModel { get; }
-		IPlatformConfiguration PlatformConfiguration { get; }
-		ISecureDirectory SetupDataDirectory { get; }
-		ISetupConfig SetupConfig { get; }
-		IWizardRouter Router { get; }
-		IErrorCodesHandler ErrorCodesHandler { get; }
-	}
-
 	/// <summary>
 	/// Holds every setup dependency behind a Lazy, so nothing is built until first read. A
 	/// constructor runs only when its property or a dependent Lazy is first evaluated.

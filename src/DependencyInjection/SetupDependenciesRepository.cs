@@ -121,7 +121,7 @@ namespace SetupLanbero.DependencyInjection
             // PlatformConfiguration in turn builds both checkers.
             _infChecker = new Lazy<IInfChecker>(() => new InfChecker(Logger, HardwareChecker));
             _infRepository = new Lazy<Interfaces.Repositories.IInfRepository>(() => new Repositories.InfRepository(_infParser.Value, FileSystem));
-            _platformConfiguration = new Lazy<IPlatformConfiguration>(() => new PlatformConfiguration(HardwareChecker, InfChecker));
+            _platformConfiguration = new Lazy<IPlatformConfiguration>(() => new PlatformConfiguration(InfRepository));
             _globalAtomApi = new Lazy<IGlobalAtomApi>(() => new GlobalAtomApi(Logger));
             _systemRestartApi =
                 new Lazy<ISystemRestartApi>(() => new SystemRestartApi(_cimHelper.Value, Logger));

@@ -9,7 +9,6 @@ using SetupCore.Interfaces.Logging;
 using SetupCore.Interfaces.SystemApi;
 using SetupLanbero.EmbeddedResources;
 using SetupLanbero.Interfaces.EmbeddedResource;
-using SetupLanbero.Interfaces.InstallerStateMachine;
 using SetupLanbero.Interfaces.Repositories;
 using SetupLanbero.Models;
 

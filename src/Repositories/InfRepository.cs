@@ -4,9 +4,7 @@ using SetupCore.Interfaces;
 using SetupCore.Interfaces.Extensions;
 using SetupCore.Interfaces.Inf;
 using SetupCore.Interfaces.SystemApi;
-using SetupLanbero.Interfaces.Inf;
 using SetupLanbero.Interfaces.Repositories;
-using SetupLanbero.Interfaces.Repositories.SetupCore;
 using System.IO;
 
 namespace SetupLanbero.Repositories

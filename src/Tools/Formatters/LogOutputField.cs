@@ -1,0 +1,9 @@
+namespace SetupLanbero.Tools.Formatters
+{
+    public enum LogOutputField
+    {
+        LEVEL,
+        DATE_TIME,
+        MESSAGE
+    }
+}
