@@ -1,8 +1,8 @@
 namespace SetupLanbero.Main
 {
     using System.Windows;
+    using System.Windows.Threading;
     using Microsoft.Win32;
-    using ViewModels.Main;
 
     /// <summary>
     /// Splash screen when application is loading.
@@ -44,6 +44,14 @@ namespace SetupLanbero.Main
         {
             Resources.MergedDictionaries.Add(_contrastThemeProvider.StyleDictionary);
             Resources.MergedDictionaries.Add(_contrastThemeProvider.ColorsDictionary);
+        }
+
+        /// <summary>
+        /// Queues the close for when the application is up and idle.
+        /// </summary>
+        private void ShowSplash()
+        {
+            Dispatcher.BeginInvoke(DispatcherPriority.ApplicationIdle, new DispatcherOperationCallback(Closed_Splash), this);
         }
 
         /// <summary>
