@@ -189,6 +189,8 @@ namespace SetupLanbero
             IPlatformConfiguration platformCofiguration = setupDependeciesRepository.PlatformConfiguration;
 
             driverRepository.LoadBundles(setupDataDirectory);
+            setupDependeciesRepository.AppRepository.LoadBundles(setupDataDirectory);
+            setupDependeciesRepository.ClientAppRepository.LoadBundles(setupDataDirectory);
             infRepository.Load(driverRepository);
             platformCofiguration.DetectPlatformConfiguration();
         }
