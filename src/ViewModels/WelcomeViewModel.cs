@@ -112,9 +112,6 @@ namespace SetupLanbero.ViewModels
         {
             try
             {
-                await _telemetryLicenseLoader.Value.LoadLicenseAsync();
-                OnPropertyChanged(nameof(TelemetryLicense));
-
                 if (!_platformConfiguration.Value.IsOsSupported())
                 {
                     Note = Resources.WELCOME_NOTE_OS_NOT_SUPPORTED;
@@ -123,6 +120,9 @@ namespace SetupLanbero.ViewModels
                 {
                     Note = Resources.WELCOME_NOTE_NO_DEVICE;
                 }
+
+                await _telemetryLicenseLoader.Value.LoadLicenseAsync();
+                OnPropertyChanged(nameof(TelemetryLicense));
             }
             catch (Exception e)
             {
