@@ -8,7 +8,6 @@ using System.Security.Principal;
 using System.Threading;
 using System.Windows;
 using Localization.Languages;
-using SetupLanbero.Main;
 using System.IO;
 using System.Text.RegularExpressions;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
-using SetupCore;
 using SetupCore.Interfaces;
 using SetupCore.Interfaces.Extensions;
 using SetupCore.Interfaces.Logging;

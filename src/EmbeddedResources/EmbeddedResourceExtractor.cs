@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Threading.Tasks;
-using SetupCore;
 using SetupCore.Interfaces;
 using SetupCore.Interfaces.Extensions;
 using SetupCore.Interfaces.Logging;

@@ -5,9 +5,7 @@ using System.Runtime.ExceptionServices;
 using System.Threading.Tasks;
 using SetupLanbero.Interfaces.Repositories;
 using SetupLanbero.Interfaces.SetupProcedures;
-using SetupCore;
 using SetupCore.Interfaces;
-using SetupCore.Interfaces.SystemApi;
 
 namespace SetupLanbero.SetupProcedures
 {

@@ -9,7 +9,6 @@ namespace SetupLanbero.SetupProcedures
     using SetupCore;
     using SetupCore.Interfaces;
     using SetupCore.Interfaces.Extensions;
-    using SetupCore.Interfaces.Inf;
     using SysInt = SetupCore.Interfaces;
 
     /// <summary>

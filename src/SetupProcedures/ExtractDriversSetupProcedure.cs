@@ -8,7 +8,6 @@ namespace SetupLanbero.SetupProcedures
     using System.Collections.Generic;
     using SetupCore.Interfaces.Inf;
     using System;
-    using SetupCore.Interfaces;
     using SetupCore;
 
     /// <summary>

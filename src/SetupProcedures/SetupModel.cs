@@ -5,7 +5,6 @@ namespace SetupLanbero.SetupProcedures
     using Interfaces;
     using Interfaces.Config;
     using Interfaces.SetupProcedures;
-    using SetupCore;
     using SetupCore.Interfaces;
     using SetupCore.Interfaces.Logging;
     using SetupCore.Interfaces.Platform;

@@ -2,7 +2,6 @@ namespace SetupLanbero.SetupProcedures
 {
     using System.Collections.Generic;
     using Interfaces.SetupProcedures;
-    using SetupCore;
     using SetupCore.Interfaces;
     using SetupCore.Interfaces.Inf;
 

@@ -1,5 +1,4 @@
 using SetupCore.Interfaces;
-using SetupCore.Resources;
 using System.Collections.Generic;
 using System.Linq;
 

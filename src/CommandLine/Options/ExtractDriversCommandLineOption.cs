@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using SetupCore.Interfaces;
 using SetupCore.Interfaces.Extensions;
 using SetupCore.Interfaces.SystemApi;
 using SetupLanbero.Interfaces;

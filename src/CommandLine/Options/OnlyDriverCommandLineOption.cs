@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using SetupCore.Interfaces;
 using SetupCore.Interfaces.Extensions;
 using SetupLanbero.Interfaces;
 using SetupLanbero.Interfaces.Config;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SetupCore.Interfaces;
 using SetupCore.Interfaces.Extensions;
 using SetupCore.Interfaces.SystemApi;
 using SetupLanbero.Interfaces.Config;

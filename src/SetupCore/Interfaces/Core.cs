@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using SetupCore.Interfaces.Hardware;
 using SetupCore.Interfaces.Inf;
 
 namespace SetupCore.Interfaces
