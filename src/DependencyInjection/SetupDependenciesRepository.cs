@@ -118,7 +118,7 @@ namespace SetupLanbero.DependencyInjection
             _appRepository = new Lazy<IAppRepository>(() => new AppRepository(Logger, EmbeddedResourceExtractor, FileSystem));
             _clientAppRepository = new Lazy<IClientAppRepository>(() => new ClientAppRepository(Logger, EmbeddedResourceExtractor, FileSystem));
             // Resolving InfChecker also builds HardwareChecker and CimHelper.
-            // PlatformConfiguration in turn builds both checkers.
+            // PlatformConfiguration in turn builds the INF repository, whose INF it reads.
             _infChecker = new Lazy<IInfChecker>(() => new InfChecker(Logger, HardwareChecker));
             _infRepository = new Lazy<Interfaces.Repositories.IInfRepository>(() => new Repositories.InfRepository(_infParser.Value, FileSystem));
             _platformConfiguration = new Lazy<IPlatformConfiguration>(() => new PlatformConfiguration(InfRepository));
