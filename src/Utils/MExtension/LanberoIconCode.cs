@@ -10,7 +10,6 @@ namespace SetupLanbero.Utils.MExtension
         Minimize = 0xE921,
         Maximize = 0xE922,
         Restore = 0xE923,
-        Completed = 0xE930,
         Warning = 0xE7BA,
         Error = 0xEA39
     }
