@@ -42,24 +42,23 @@ namespace SetupCore.Cim
                     WindowsHost.RestartRequested = true;
                     return 0;
                 case "MSFT_Partition.AddAccessPath":
-                case "MSFT_Partition.RemoveAccessPath":
-                    var paths = instance.TryGetValue("AccessPaths", out var value) ? (List<string>)value : new List<string>();
-                    var path = (string)arguments["AccessPath"];
-                    if (methodName == "AddAccessPath" ? paths.Contains(path) : !paths.Remove(path))
-                    {
-                        return 2;
-                    }
-
-                    if (methodName == "AddAccessPath")
-                    {
-                        paths.Add(path);
-                    }
-
-                    instance["AccessPaths"] = paths;
+                    AccessPaths(instance).Add((string)arguments["AccessPath"]);
                     return 0;
+                case "MSFT_Partition.RemoveAccessPath":
+                    return AccessPaths(instance).Remove((string)arguments["AccessPath"]) ? 0u : 2u;
                 default:
                     return 1;
             }
+        }
+
+        private static List<string> AccessPaths(IDictionary<string, object> partition)
+        {
+            if (!partition.TryGetValue("AccessPaths", out var paths))
+            {
+                partition["AccessPaths"] = paths = new List<string>();
+            }
+
+            return (List<string>)paths;
         }
     }
 }
