@@ -10,8 +10,9 @@ using SetupLanbero.Interfaces.ViewModels;
 namespace SetupLanbero.ViewModels
 {
     /// <summary>
-    /// Runs the full installation, then the telemetry client's when consent was given, and moves
-    /// to the finish step, or to the error step on a failed result or an exception.
+    /// Runs the installation the command line chose (the full one when it chose none), then the
+    /// telemetry client's when consent was given, and moves to the finish step, or to the error
+    /// step on a failed result or an exception.
     /// </summary>
     public class ProgressViewModel : StepViewModelBase
     {
@@ -46,7 +47,11 @@ namespace SetupLanbero.ViewModels
             setupModel.ProgressChanged += OnProgressChanged;
             try
             {
-                Router.SetupConfig.SetupMode = SetupMode.FullInstallation;
+                if (Router.SetupConfig.SetupMode == SetupMode.NotSet)
+                {
+                    Router.SetupConfig.SetupMode = SetupMode.FullInstallation;
+                }
+
                 var result = await setupModel.RunSetup(Router.SetupConfig);
                 if (result.IsSuccessful && installTelemetryClient)
                 {

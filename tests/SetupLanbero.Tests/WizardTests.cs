@@ -67,6 +67,22 @@ namespace SetupLanbero.Tests
         }
 
         [Fact]
+        public async Task WizardStartedWithOnlyDriverInstallsNoApp()
+        {
+            using (var setup = new TestSetup(SetupMode.InstallDrivers))
+            {
+                var welcome = OpenWizard(setup);
+                welcome.IsEulaAccepted = true;
+
+                await welcome.InstallAsync();
+
+                Assert.IsType<FinishViewModel>(setup.Repository.MainViewModel.CurrentStep);
+                Assert.Contains("solidnvm.inf", WindowsHost.DriverStore);
+                Assert.Empty(WindowsHost.Packages);
+            }
+        }
+
+        [Fact]
         public async Task FinishShowsTheWarningsOfTheInstall()
         {
             using (var setup = new TestSetup())
