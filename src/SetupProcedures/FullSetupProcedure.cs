@@ -57,7 +57,7 @@ namespace SetupLanbero.SetupProcedures
                 }
                 
                 var setupResult = await setupProcedure.RunSetup(cumulatedProgress.Get(setupProcedureBegin, maxProgressValue));
-                success = setupResult.IsSuccessful;
+                success &= setupResult.IsSuccessful;
 
                 // check whether toolkit installation failed
                 if (setupProcedure.ToString().Equals("SetupLanbero.SetupProcedures.AppSetupProcedure"))

@@ -11,6 +11,7 @@ using SetupLanbero.Interfaces;
 using SetupLanbero.Interfaces.Repositories;
 using SetupLanbero.Interfaces.SetupProcedures;
 using SetupLanbero.Repositories;
+using SetupLanbero.SetupProcedures;
 using Xunit;
 
 namespace SetupLanbero.Tests
@@ -46,6 +47,18 @@ namespace SetupLanbero.Tests
                 Assert.True(setup.Repository.RebootPendingApi.IsRebootPending);
                 Assert.Equal(100, progress.Last());
             }
+        }
+
+        [Fact]
+        public async Task FullInstallFailsWhenAnEarlierProcedureFailed()
+        {
+            var failed = new SetupResult(false, false, InternalErrorCode.Setup_InstallationFailed);
+            var procedure = new FullSetupProcedure(new ResultProcedure(failed), new ResultProcedure(new SetupResult(true, false)));
+
+            var result = await procedure.RunSetup(null);
+
+            Assert.False(result.IsSuccessful);
+            Assert.Equal(failed.Errors, result.Errors);
         }
 
         [Fact]
@@ -185,6 +198,15 @@ namespace SetupLanbero.Tests
 
                 Assert.Equal(InternalErrorCode.Setup_DriverNotExtracted, error.InternalErrorCode);
             }
+        }
+
+        private class ResultProcedure : ISetupProcedure
+        {
+            private readonly ISetupResult _result;
+
+            public ResultProcedure(ISetupResult result) => _result = result;
+
+            public Task<ISetupResult> RunSetup(IProgress<int> progress) => Task.FromResult(_result);
         }
 
         private class NotExtractedBundle : IDriverRepository, IDriverPackage
