@@ -352,6 +352,7 @@ namespace SetupLanbero
 		private void OnUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
 		{
 			this.HandleException(e.Exception, true);
+			e.Handled = true;
 		}
 
 		private void HandleSetupResult(ISetupResult result)
