@@ -280,6 +280,7 @@ namespace SetupLanbero
 				case InternalErrorCode.Setup_InvalidParameter_WrongArgument:
 				case InternalErrorCode.Setup_InvalidParameter_MissingOption:
 					return WindowsError.INVALID_COMMAND_LINE;
+				case InternalErrorCode.Setup_OsNotSupported:
 				case InternalErrorCode.Setup_PlatformNotSupported:
 					return WindowsError.INSTALL_PLATFORM_UNSUPPORTED;
 				default:
