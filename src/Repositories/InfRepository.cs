@@ -43,10 +43,10 @@ namespace SetupLanbero.Repositories
 
         private IInfDocument Load(string infName, IDriverPackage driverBundle)
         {
-            // The extraction check runs only for a non-null bundle.
-            if (driverBundle.IsNotNull() && !driverBundle.IsExtracted)
+            // A bundle that was never loaded counts as not extracted.
+            if (driverBundle.IsNull() || !driverBundle.IsExtracted)
             {
-                throw new SetupException(InternalErrorCode.Setup_DriverNotExtracted, $"Driver bundle {driverBundle.Name} was not extracted before loading inf {infName}");
+                throw new SetupException(InternalErrorCode.Setup_DriverNotExtracted, $"Driver bundle {driverBundle?.Name} was not extracted before loading inf {infName}");
             }
 
             // The INF must sit directly in the bundle folder, e.g. "<bundle path>\solidnvm.inf".
