@@ -41,9 +41,9 @@ namespace SetupLanbero.EmbeddedResources
 
             try
             {
-                // GetManifestResourceStream returns null for an unknown name. CopyTo then throws,
-                // and the generic catch below wraps that.
-                using (var stream = _extractionAssembly.GetManifestResourceStream(resource.Name))
+                // GetManifestResourceStream returns null for an unknown name. That throws before the
+                // target file is created, and the generic catch below wraps it.
+                using (var stream = _extractionAssembly.GetManifestResourceStream(resource.Name) ?? throw new FileNotFoundException($"No embedded resource {resource.Name}."))
                 {
                     // CreateNew throws if the file already exists, so a leftover file at the
                     // target makes extraction fail rather than being overwritten.
@@ -80,7 +80,7 @@ namespace SetupLanbero.EmbeddedResources
 
             try
             {
-                using (var stream = _extractionAssembly.GetManifestResourceStream(resource.Name))
+                using (var stream = _extractionAssembly.GetManifestResourceStream(resource.Name) ?? throw new FileNotFoundException($"No embedded resource {resource.Name}."))
                 {
                     using (var fileStream = new FileStream(filePath, FileMode.CreateNew))
                     {
