@@ -29,12 +29,15 @@ namespace SetupLanbero.Utils.AttachedProperties
         /// </summary>
         private static void OnDPChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
+            // Removed first, so a value that changes again leaves one handler.
             if (d is Hyperlink hyperlink)
             {
+                hyperlink.Click -= Hyperlink_Click;
                 hyperlink.Click += Hyperlink_Click;
             }
             else if (d is Button button)
             {
+                button.Click -= Hyperlink_Click;
                 button.Click += Hyperlink_Click;
             }
         }
