@@ -186,13 +186,13 @@ namespace SetupLanbero
             ISecureDirectory setupDataDirectory = setupDependeciesRepository.SetupDataDirectory;
             IDriverRepository driverRepository = setupDependeciesRepository.DriverRepository;
             IInfRepository infRepository = setupDependeciesRepository.InfRepository;
-            IPlatformConfiguration platformCofiguration = setupDependeciesRepository.PlatformConfiguration;
+            IPlatformConfiguration platformConfiguration = setupDependeciesRepository.PlatformConfiguration;
 
             driverRepository.LoadBundles(setupDataDirectory);
             setupDependeciesRepository.AppRepository.LoadBundles(setupDataDirectory);
             setupDependeciesRepository.ClientAppRepository.LoadBundles(setupDataDirectory);
             infRepository.Load(driverRepository);
-            platformCofiguration.DetectPlatformConfiguration();
+            platformConfiguration.DetectPlatformConfiguration();
         }
 
         /// <summary>
@@ -320,7 +320,7 @@ namespace SetupLanbero
 				Program.HandleExceptionToConsole(ex.HResult);
 			}
 
-			this.SetErrorAndShoutdown(WindowsError.INSTALL_FAILURE);
+			this.SetErrorAndShutdown(WindowsError.INSTALL_FAILURE);
 		}
 
 		/// <summary>
@@ -341,10 +341,10 @@ namespace SetupLanbero
 				Program.HandleExceptionToConsole((int)ex.InternalErrorCode);
 			}
 
-			this.SetErrorAndShoutdown(windowsErrorCode);
+			this.SetErrorAndShutdown(windowsErrorCode);
 		}
 
-		private void SetErrorAndShoutdown(WindowsError exitErrorCode)
+		private void SetErrorAndShutdown(WindowsError exitErrorCode)
 		{
 			this.SetErrorCode(exitErrorCode);
 			this.Shutdown();

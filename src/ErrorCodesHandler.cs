@@ -20,9 +20,9 @@ namespace SetupLanbero
     {
         public string GetUserFriendlyMessage(Exception exception)
         {
-			if (exception is SetupException casted)
+			if (exception is SetupException setupException)
 			{
-                return this.GetMessage(casted);
+                return this.GetMessage(setupException);
             }
 
             return Resources.ERROR_GENERIC;

@@ -84,10 +84,10 @@ namespace SetupLanbero.Repositories
             // Only the top folder is searched and the ".msix" match is case-sensitive. First()
             // throws when none is found.
             appPackage.Path = _fileSystemApi.Directory.GetFiles(packageDirPath).Where(x => _fileSystemApi.Path.GetExtension(x) == ".msix").First();
-            var EnclosuringFolder = _fileSystemApi.Path.GetDirectoryName(appPackage.Path);
+            var enclosingFolder = _fileSystemApi.Path.GetDirectoryName(appPackage.Path);
             // The redistributable is expected in a Redistributables folder beside the .msix. Its
             // existence is not checked here.
-            appPackage.RedistPath = _fileSystemApi.Path.Combine(EnclosuringFolder, "Redistributables", "vc_redist.x64.exe");
+            appPackage.RedistPath = _fileSystemApi.Path.Combine(enclosingFolder, "Redistributables", "vc_redist.x64.exe");
             appPackage.PackageFamilyName = packageFamilyName;
             appPackage.PackageName = packageName;
             // This must come after Path is set, because GetAppVersion opens that file.

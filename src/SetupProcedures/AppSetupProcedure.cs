@@ -45,12 +45,12 @@ namespace SetupLanbero.SetupProcedures
             var appInstallerPath = _appRepository.AppPackage.Path;
 
             // Uninstall runs first, and its errors do not stop the install.
-            var uninstallProcess = await _baseMethods.UninstallOldApps(_appRepository.AppPackage.PackageFamilyName);
+            var uninstallResult = await _baseMethods.UninstallOldApps(_appRepository.AppPackage.PackageFamilyName);
 
-            var installProcess = await _baseMethods.InstallApp(appInstallerPath);
+            var installResult = await _baseMethods.InstallApp(appInstallerPath);
             // Provisioning runs only when the install reported no errors, so a failed install is
             // never provisioned for all users.
-            if (!installProcess.Errors.Any())
+            if (!installResult.Errors.Any())
             {
                 var provisionResult = await _baseMethods.ProvisionPackageForAllUsers(
                     _appRepository.AppPackage.PackageName,
@@ -59,8 +59,8 @@ namespace SetupLanbero.SetupProcedures
             }
 
             // Errors end up in this order: provisioning, then uninstall, then install.
-            combinedArrayErrors.AddRange(uninstallProcess.Errors);
-            combinedArrayErrors.AddRange(installProcess.Errors);
+            combinedArrayErrors.AddRange(uninstallResult.Errors);
+            combinedArrayErrors.AddRange(installResult.Errors);
 
             return new SetupResult(isSuccessful, needReboot, combinedArrayErrors.ToArray());
         }

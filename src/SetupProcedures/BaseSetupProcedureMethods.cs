@@ -112,9 +112,9 @@ namespace SetupLanbero.SetupProcedures
             // still tries every remaining old app. An empty list gives a result with no error.
             var success = true;
 
-            var oldAppsId = _appInstaller.GetOldToolkitAppsExcluding(packageFamilyName);
+            var oldAppIds = _appInstaller.GetOldToolkitAppsExcluding(packageFamilyName);
 
-            foreach (var oldAppId in oldAppsId)
+            foreach (var oldAppId in oldAppIds)
             {
                 var oldSuccess = success;
                 var removeSuccess = await _appInstaller.UninstallAppAsync(oldAppId);

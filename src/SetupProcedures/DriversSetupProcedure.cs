@@ -9,7 +9,6 @@ namespace SetupLanbero.SetupProcedures
     using SetupCore;
     using SetupCore.Interfaces;
     using SetupCore.Interfaces.Extensions;
-    using SysInt = SetupCore.Interfaces;
 
     /// <summary>
     /// Installs drivers on system.
@@ -36,7 +35,7 @@ namespace SetupLanbero.SetupProcedures
 
             var needReboot = false;
             // Nothing is ever added to this list, so a successful result carries no error codes.
-            var errors = new List<SysInt.InternalErrorCode>();
+            var errors = new List<InternalErrorCode>();
 
             var nvmeInfDocument = _infRepository.NvmeMpDocument;
 

@@ -45,14 +45,14 @@ namespace SetupLanbero.SetupProcedures
         public async Task<ISetupResult> RunSetup(IConfig config)
         {
             _logger.Info($"Setup mode: {config.SetupMode}");
-            var setupFullProcedure = _proceduresRepository.Create(config);
+            var setupProcedure = _proceduresRepository.Create(config);
 
             // Progress<int> captures the current SynchronizationContext. When one exists, such as
             // the WPF dispatcher, handlers run on the thread that called RunSetup.
             var progress = new Progress<int>();
             progress.ProgressChanged += OnProgressChanged;
 
-            var result = await setupFullProcedure.RunSetup(progress);
+            var result = await setupProcedure.RunSetup(progress);
 
             // The reboot flag is only ever set here, never cleared. A run without a reboot leaves
             // an earlier pending flag untouched.

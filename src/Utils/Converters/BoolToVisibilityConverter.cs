@@ -27,7 +27,7 @@ namespace SetupLanbero.Utils.Converters
                 throw new ArgumentException("Value must be Boolean.");
             }
 
-            var d = (bool)value;
+            var boolValue = (bool)value;
 
             if (!Enum.TryParse(parameter?.ToString(), true, out ConversionMode mode))
             {
@@ -60,7 +60,7 @@ namespace SetupLanbero.Utils.Converters
                     throw new ArgumentOutOfRangeException(nameof(mode));
             }
 
-            return d ? visibleConv : collapsedConv;
+            return boolValue ? visibleConv : collapsedConv;
         }
 
         /// <summary>
@@ -74,14 +74,14 @@ namespace SetupLanbero.Utils.Converters
                 throw new ArgumentException("Value must be Visibility.");
             }
 
-            var v = (Visibility)value;
+            var visibility = (Visibility)value;
 
             if (!Enum.TryParse(parameter?.ToString(), true, out ConversionMode mode))
             {
                 mode = ConversionMode.ToCollapsed;
             }
 
-            var visible = v == Visibility.Visible;
+            var visible = visibility == Visibility.Visible;
 
             if (mode == ConversionMode.InvertedToCollapsed || mode == ConversionMode.InvertedToHidden)
             {
