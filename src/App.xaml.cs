@@ -178,7 +178,7 @@ namespace SetupLanbero
 
 		private void SetStyleDictionary()
 		{
-			(Current as App).Resources.MergedDictionaries[BRUSH_DICTIONARY_INDEX] = this._contrastThemeProvider.StyleDictionary;
+			Current.Resources.MergedDictionaries[BRUSH_DICTIONARY_INDEX] = this._contrastThemeProvider.StyleDictionary;
 		}
 
         private void InitializeInstallerData(ISetupDependeciesRepository setupDependeciesRepository)

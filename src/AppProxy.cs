@@ -107,7 +107,7 @@ namespace SetupLanbero
                 PrintHelpToConsole(parser.AvailableOptions);
                 _logger.Info("Help printed to console.");
                 LogExitMessage(WindowsError.SUCCESS);
-                return 0;
+                return (int)WindowsError.SUCCESS;
             }
 
             //Initialize Main view and view model later after command line switches verification was successful

@@ -10,6 +10,7 @@ using System.Windows;
 using Localization.Languages;
 using System.IO;
 using System.Text.RegularExpressions;
+using SetupLanbero.Interfaces;
 
 namespace SetupLanbero
 {
@@ -35,9 +36,8 @@ namespace SetupLanbero
                     // the child run.
                     domainSetup.DisallowApplicationBaseProbing = true;
                     System.Security.PermissionSet permSet = new System.Security.PermissionSet(PermissionState.Unrestricted);
-                    int returnCode = AppDomain.CreateDomain(
+                    return AppDomain.CreateDomain(
                         "SetupLanberoDomain", null, domainSetup, permSet, new StrongName[] { }).ExecuteAssembly(typeof(Program).Assembly.Location, args);
-                    return returnCode;
                 }
                 else
                 {                
@@ -62,8 +62,7 @@ namespace SetupLanbero
                             splashScreen.Show();
                         }
                         AppProxy appProxy = new AppProxy();
-                        int result = appProxy.RunApp(args);
-                        return result;
+                        return appProxy.RunApp(args);
                     }                 
                 }
             }
@@ -72,7 +71,7 @@ namespace SetupLanbero
                 // Any exception escaping either run shows a message box, even in silent mode, and
                 // the process exits with 1603.
                 HandleFatalExceptionWithPrompt(e.HResult);
-                return 1603;
+                return (int)WindowsError.INSTALL_FAILURE;
             }
         }        
 

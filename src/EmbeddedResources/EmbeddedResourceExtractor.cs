@@ -104,14 +104,13 @@ namespace SetupLanbero.EmbeddedResources
                     // present.
                     using (StreamReader reader = new StreamReader(stream))
                     {
-                        string result = await reader.ReadToEndAsync();
-                        return result;
+                        return await reader.ReadToEndAsync();
                     }
                 }
             }
             catch (Exception e)
             {
-                throw new EmbeddedResourceExtractorException(InternalErrorCode.EmbeddedResourceExtractor_ExtractingEmbeddedResourceFailed, $"Extracting embedded resource: {resourceName} to string in memory failed.", e); ;
+                throw new EmbeddedResourceExtractorException(InternalErrorCode.EmbeddedResourceExtractor_ExtractingEmbeddedResourceFailed, $"Extracting embedded resource: {resourceName} to string in memory failed.", e);
             }
         }
 

@@ -59,7 +59,6 @@ namespace SetupLanbero.Main
         /// </summary>
         private object Closed_Splash(object splashObj)
         {
-            var obj = (SplashScreen)splashObj;
             this.Close();
             SystemEvents.UserPreferenceChanged -= OnContrastModeChanged;
             return null;

@@ -116,9 +116,8 @@ namespace SetupLanbero.SetupProcedures
 
             foreach (var oldAppId in oldAppIds)
             {
-                var oldSuccess = success;
                 var removeSuccess = await _appInstaller.UninstallAppAsync(oldAppId);
-                success = oldSuccess && removeSuccess;
+                success = success && removeSuccess;
             }
 
             if (success)
