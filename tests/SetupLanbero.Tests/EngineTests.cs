@@ -17,7 +17,7 @@ using Xunit;
 namespace SetupLanbero.Tests
 {
     /// <summary>
-    /// Each silent job through SetupModel.RunSetup, as App starts it.
+    /// Each silent run through SetupModel.RunSetup, as App starts it.
     /// </summary>
     public class EngineTests
     {
