@@ -68,10 +68,12 @@ namespace SetupLanbero.Tools.Logging
         {
             lock (_lock)
             {
-                // The folder is made when the first entry of a config is written.
+                // The folder and the log file are made when the first entry of a config is written;
+                // later entries, and a log begun again after archiving, are created by the append.
                 if (_logDirPath == null)
                 {
                     _logDirPath = _secureDirectoryCreator(_config.LogDirPath).SecurePath;
+                    _secureFileCreator(_fileSystem.Path.Combine(_logDirPath, _config.LogFileName));
                 }
 
                 var logFilePath = _fileSystem.Path.Combine(_logDirPath, _config.LogFileName);
@@ -86,7 +88,6 @@ namespace SetupLanbero.Tools.Logging
                     _fileSystem.File.Move(logFilePath, archivePath);
                 }
 
-                _secureFileCreator(logFilePath);
                 _fileSystem.File.AppendAllText(logFilePath, _logEntryFormatter.Format(level, message) + Environment.NewLine);
             }
         }
